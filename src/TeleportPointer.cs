@@ -76,8 +76,7 @@ public class TeleportPointer : MonoBehaviour {
 
    internal IEnumerator DoTeleport(Transform target) {
       audioSource.Play();
-      // The fade-out is started but not awaited, so the move below happens in the same frame.
-      StartCoroutine(FadeCamera(true, 0.1f));
+      yield return StartCoroutine(FadeCamera(true, 0.1f));
       // While the rig is briefly under the camera, moving the camera carries the whole rig.
       // SetParent keeps world positions, and the camera ends up under the rig root again.
       cam.SetParent(target);
