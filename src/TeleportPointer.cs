@@ -100,7 +100,7 @@ public class TeleportPointer : MonoBehaviour {
    }
 
    private void DisablePointerBeam(object sender, ControllerClickedEventArgs e) {
-      if (teleportTargetGood.activeSelf) {
+      if (teleportTargetGood.activeSelf && !teleportTargetBad.activeSelf) {
          StartCoroutine(DoTeleport(teleportTargetGood.transform));
       }
       TogglePointer(false);

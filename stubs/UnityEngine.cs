@@ -145,7 +145,7 @@ public class AudioSource : Component {
 public class Collider : Component { }
 
 public class BoxCollider : Collider {
-   public Vector3 center, size = new Vector3(1, 1, 1);
+   public Vector3 size = new Vector3(1, 1, 1);
 }
 
 public struct RaycastHit {
@@ -159,7 +159,7 @@ public static class Physics {
       hitInfo = new RaycastHit();
       float nearest = 2;
       foreach (BoxCollider box in Engine.Live<BoxCollider>()) {
-         Vector3 centre = box.transform.position + box.center;
+         Vector3 centre = box.transform.position;
          float enter = 0, exit = 1;
          for (int i = 0; i < 3; i++) {
             float d = end[i] - start[i], low = centre[i] - box.size[i] / 2 - start[i], high = low + box.size[i];

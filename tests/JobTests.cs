@@ -106,6 +106,11 @@ public class JobTests {
       Assert.False(s.goodMarker.activeSelf || s.badMarker.activeSelf || s.audio.isPlaying);
       Assert.Equal(Color.clear, SteamVR_Fade.color);
       Same(new Vector3(0, 0, 0), s.rig.transform.position);
+      // Released with no hit: no teleport.
+      Press(s, new Vector3(0, 1, -1));
+      s.rightDevice.pressed = 0;
+      Frame();
+      Assert.False(s.audio.isPlaying);
       s.pointer.enabled = false;
       Press(s, Scene.AtFloor);
       Assert.False(s.goodMarker.activeSelf || s.badMarker.activeSelf);
