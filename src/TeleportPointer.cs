@@ -114,11 +114,11 @@ public class TeleportPointer : MonoBehaviour {
          if (trajectoryPredictor.hitInfo3D.collider) {
             // Single-bit mask of the hit layer; layer 8 gives 256, which is tested against
             // layerMaskGood.
-            int layer = 1 << trajectoryPredictor.hitInfo3D.collider.gameObject.layer;
+            int hitMask = 1 << trajectoryPredictor.hitInfo3D.collider.gameObject.layer;
 
             teleportPosition = trajectoryPredictor.hitInfo3D.point;
             teleportPosition.y -= 0.06f;
-            if ((layerMaskGood.value & (layer)) > 0) {
+            if ((layerMaskGood.value & hitMask) > 0) {
                // Vibrates only on a change from a disallowed hit to an allowed one, not every
                // frame.
                if (wasRed) {
